@@ -330,7 +330,7 @@ namespace PriroTia.Delegates.Effects.Implementations
 
             ElementService elements = RS.Elements;
             DefaultElementConditions dirtyConditions = RS.DefaultConditions;
-            DirtyMaskPresets dirtPresets = RS.DirtPresets;
+            ElementDirtMaskPresetSelectionService dirtPresets = RS.DirtPresets;
             if (elements == null || dirtyConditions == null || dirtPresets == null)
                 return EffectResponse.Retry(request.id, "The workbench isn't ready yet.");
 
@@ -356,7 +356,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         }
 
         //dirties the parts sitting in the device's sockets
-        private static void TryDirtyElements(DeviceBase device, ElementService elements, DefaultElementConditions dirtyConditions, DirtyMaskPresets presets, ref int dirtied)
+        private static void TryDirtyElements(DeviceBase device, ElementService elements, DefaultElementConditions dirtyConditions, ElementDirtMaskPresetSelectionService presets, ref int dirtied)
         {
             foreach (ElementSocket socket in device.ElementSockets)
             {

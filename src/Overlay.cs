@@ -40,6 +40,7 @@ namespace PriroTia
         private readonly List<Message> m_messages = new List<Message>();
         private DisplayMode m_mode = DisplayMode.Normal;
         private bool m_disposed;
+        private int m_agedFrame = -1;
 
         public Overlay(ModConfig config)
         {
@@ -64,9 +65,15 @@ namespace PriroTia
 
         public void Draw()
         {
-            float delta = PriroTiaMod.DeltaTime;
-            m_messages.ForEach(m => m.SecondsLeft -= delta);
-            m_messages.RemoveAll(m => m.SecondsLeft <= 0f);
+            // Unity calls OnGUI more than once a frame, so messages age once a frame.
+            if (m_agedFrame != Time.frameCount)
+            {
+                m_agedFrame = Time.frameCount;
+                float delta = PriroTiaMod.DeltaTime;
+                m_messages.ForEach(m => m.SecondsLeft -= delta);
+                m_messages.RemoveAll(m => m.SecondsLeft <= 0f);
+            }
+
             if (m_disposed || m_mode == DisplayMode.Hidden)
             {
                 return;

@@ -60,6 +60,7 @@ for (int frame = 0; ; frame++)
         Input.KeyDownThisFrame = key;
     }
 
+    Time.frameCount = frame;
     Time.unscaledDeltaTime = (float)clock.Elapsed.TotalSeconds;
     clock.Restart();
     host.SendMessage("Update");

@@ -40,6 +40,40 @@ namespace ReStory
     }
 }
 
+namespace ReStory
+{
+    /// <summary>The requesters that block one thing; it is blocked while any of them is left.</summary>
+    internal class Blockers
+    {
+        private readonly HashSet<IActiveStateSwitchRequester> m_requesters = new HashSet<IActiveStateSwitchRequester>();
+        private readonly string m_what, m_free, m_blocked;
+
+        internal Blockers(string what, string free, string blocked)
+        {
+            m_what = what;
+            m_free = free;
+            m_blocked = blocked;
+        }
+
+        internal bool Any => m_requesters.Count > 0;
+
+        internal void Set(IActiveStateSwitchRequester requester, bool blocking)
+        {
+            bool was = Any;
+            if (blocking)
+            {
+                m_requesters.Add(requester);
+            }
+            else
+            {
+                m_requesters.Remove(requester);
+            }
+
+            Report.Change(m_what, was ? m_blocked : m_free, Any ? m_blocked : m_free);
+        }
+    }
+}
+
 namespace Restory.Gameplay.Common
 {
     /// <summary>Whoever blocks a system passes itself, and only that requester lifts its block.</summary>
@@ -213,24 +247,13 @@ namespace Restory.Gameplay.Equipment
 
     public class WindowShuttersStoreInteractiveItem : MonoBehaviour
     {
-        private readonly HashSet<IActiveStateSwitchRequester> m_blockers = new HashSet<IActiveStateSwitchRequester>();
+        private readonly ReStory.Blockers m_blockers = new ReStory.Blockers("shutters", "free", "jammed");
 
         public bool IsWindowOpen { get; internal set; }
-        public bool IsBlocked => m_blockers.Count > 0;
+        public bool IsBlocked => m_blockers.Any;
 
-        public void BlockWindow(IActiveStateSwitchRequester requester)
-        {
-            bool was = IsBlocked;
-            m_blockers.Add(requester);
-            ReStory.Report.Change("shutters", was ? "jammed" : "free", IsBlocked ? "jammed" : "free");
-        }
-
-        public void UnblockWindow(IActiveStateSwitchRequester requester)
-        {
-            bool was = IsBlocked;
-            m_blockers.Remove(requester);
-            ReStory.Report.Change("shutters", was ? "jammed" : "free", IsBlocked ? "jammed" : "free");
-        }
+        public void BlockWindow(IActiveStateSwitchRequester requester) => m_blockers.Set(requester, true);
+        public void UnblockWindow(IActiveStateSwitchRequester requester) => m_blockers.Set(requester, false);
     }
 }
 
@@ -498,23 +521,12 @@ namespace Restory.Gameplay.TimeSystems
     /// <summary>The shop's clock; it stands still while any requester blocks it.</summary>
     public class TimeSystem
     {
-        private readonly HashSet<IActiveStateSwitchRequester> m_blockers = new HashSet<IActiveStateSwitchRequester>();
+        private readonly ReStory.Blockers m_blockers = new ReStory.Blockers("clock", "running", "stopped");
 
-        public bool IsBlocked => m_blockers.Count > 0;
+        public bool IsBlocked => m_blockers.Any;
 
-        public void BlockTimeSystem(IActiveStateSwitchRequester requester)
-        {
-            bool was = IsBlocked;
-            m_blockers.Add(requester);
-            ReStory.Report.Change("clock", was ? "stopped" : "running", IsBlocked ? "stopped" : "running");
-        }
-
-        public void StopBlockingTimeSystem(IActiveStateSwitchRequester requester)
-        {
-            bool was = IsBlocked;
-            m_blockers.Remove(requester);
-            ReStory.Report.Change("clock", was ? "stopped" : "running", IsBlocked ? "stopped" : "running");
-        }
+        public void BlockTimeSystem(IActiveStateSwitchRequester requester) => m_blockers.Set(requester, true);
+        public void StopBlockingTimeSystem(IActiveStateSwitchRequester requester) => m_blockers.Set(requester, false);
     }
 }
 

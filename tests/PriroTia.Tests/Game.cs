@@ -57,6 +57,7 @@ namespace PriroTia.Tests
             {
                 Input.KeyDownThisFrame = i == 0 ? key : KeyCode.None;
                 Time.unscaledDeltaTime = 0.1f;
+                Time.frameCount++;
                 m_host.SendMessage("Update");
                 GUI.DrawnThisFrame.Clear();
                 m_host.SendMessage("OnGUI");

@@ -175,6 +175,13 @@ namespace PriroTia
             NetworkStream stream = tcp.GetStream();
             lock (m_sendLock)
             {
+                // Stop may have come while connecting; it takes this lock before it disconnects.
+                if (m_stopping)
+                {
+                    tcp.Dispose();
+                    return;
+                }
+
                 m_tcp = tcp;
                 m_writer = new StreamWriter(stream, new UTF8Encoding(false));
             }

@@ -395,12 +395,10 @@ namespace Restory.Gameplay.Elements
 
     public class ElementConditionHandler
     {
-        private readonly ElementInfo m_info;
         private ElementData m_data;
 
         internal ElementConditionHandler(ElementData data)
         {
-            m_info = data.Info;
             m_data = data;
         }
 
@@ -409,7 +407,7 @@ namespace Restory.Gameplay.Elements
             get => m_data;
             internal set
             {
-                ReStory.Report.Change($"{m_info.Name} condition", m_data.Condition, value.Condition);
+                ReStory.Report.Change($"{m_data.Info.Name} condition", m_data.Condition, value.Condition);
                 m_data = value;
             }
         }
@@ -466,7 +464,6 @@ namespace Restory.Gameplay.Devices
 {
     public class DeviceInfo
     {
-        public string Name;
         public int GeneratedDirtMaskTextureSize;
     }
 

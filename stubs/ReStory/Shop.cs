@@ -83,7 +83,6 @@ namespace ReStory
             Place<ElementService>("ElementService");
 
             shop.Device = Place<DeviceContainer>("Workbench device");
-            shop.Device.Device.Info.Name = "Handheld console";
             shop.Device.Device.Info.GeneratedDirtMaskTextureSize = 256;
             shop.DirtyPart = Part(shop.Device, "Shell", ElementMaterialType.Plastic, conditions.DirtyElementCondition);
             shop.DamagedPart = Part(shop.Device, "Screen", ElementMaterialType.Glass, conditions.DamagedElementCondition);

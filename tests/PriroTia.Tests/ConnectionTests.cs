@@ -11,11 +11,8 @@ namespace PriroTia.Tests
             game.Run("lights_out");
 
             game.QuitApp();
-            for (int i = 0; i < 100 && game.Mod.ClientConnected; i++)
-            {
-                game.Frames(1);
-            }
-
+            // The client's receive thread notices the closed connection in its own time.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !game.Mod.ClientConnected, 5000));
             game.Frames(1);
             Assert.StartsWith("PriroTia: disconnected - press F9 to reconnect", game.Screen);
             Assert.Contains("PriroTia disconnected.", game.Screen);

@@ -22,6 +22,10 @@ namespace PriroTia
 
         private static bool m_restorePending = false;
         private static int m_restoreFramesLeft = 0;
+        /// <summary>
+        /// Whether undo actions were registered at the last Tick.
+        /// </summary>
+        private static bool m_wasActive = false;
 
         public static void Register(string key, Action undo)
         {
@@ -147,9 +151,11 @@ namespace PriroTia
                     active = m_undo.Count > 0;
                 }
 
-                // With no pending restore and no undo actions registered, normal speed is
-                // reapplied every frame.
-                if (active)
+                // With no pending restore, normal speed is reapplied once, on the frame the last
+                // undo action is gone, and the game's own speed is left alone after that.
+                bool wasActive = m_wasActive;
+                m_wasActive = active;
+                if (active || !wasActive)
                 {
                     return;
                 }

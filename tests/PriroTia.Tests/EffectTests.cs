@@ -55,9 +55,12 @@ namespace PriroTia.Tests
         }
 
         [Fact]
-        public void SlowMotionSlowsTime()
+        public void SlowMotionSlowsTimeAndIdleFramesLeaveTheGamesSpeed()
         {
             using Game game = new Game();
+            Time.timeScale = 2f;
+            game.Frames(2);
+            Assert.Equal(2f, Time.timeScale);
             AssertStatus("Success", game.Run("slow_motion"));
             Assert.Equal(0.25f, Time.timeScale);
         }

@@ -58,6 +58,7 @@ namespace PriroTia.Tests
         public void SlowMotionSlowsTimeAndIdleFramesLeaveTheGamesSpeed()
         {
             using Game game = new Game();
+            game.Frames(1);
             Time.timeScale = 2f;
             game.Frames(2);
             Assert.Equal(2f, Time.timeScale);

@@ -10,7 +10,7 @@ namespace PriroTia
     /// The plugin GUID doubles as the Harmony id at m_harmony, so UnpatchSelf in Shutdown removes
     /// only patches made under this id.
     /// </summary>
-    [BepInPlugin(MOD_GUID, "PriroTia for ReStory", MOD_VERSION)]
+    [BepInPlugin(MOD_GUID, MOD_NAME, MOD_VERSION)]
     public class PriroTiaMod : BaseUnityPlugin
     {
         public const string MOD_GUID = "EvveTix.PriroTia.ReStory";

@@ -470,7 +470,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         }
 
         //the parts sitting in the device's sockets
-        private static void CollectIntactElements(DeviceBase device, List<ElementBase> onlyList)
+        private static void CollectIntactElements(DeviceBase device, List<ElementBase> candidates)
         {
             foreach (ElementSocket socket in device.ElementSockets)
             {
@@ -485,7 +485,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                         continue;
 
                     // a part whose condition can't be read is left out
-                    onlyList.Add(element);
+                    candidates.Add(element);
                 }
                 catch
                 {

@@ -329,13 +329,13 @@ namespace PriroTia.Delegates.Effects.Implementations
                 return EffectResponse.Retry(request.id, "There's nothing on the workbench to dirty.");
 
             ElementService elements = RS.Elements;
-            DefaultElementConditions dirtyConditions = RS.DefaultConditions;
+            DefaultElementConditions conditions = RS.DefaultConditions;
             ElementDirtMaskPresetSelectionService dirtPresets = RS.DirtPresets;
-            if (elements == null || dirtyConditions == null || dirtPresets == null)
+            if (elements == null || conditions == null || dirtPresets == null)
                 return EffectResponse.Retry(request.id, "The workbench isn't ready yet.");
 
             int dirtied = 0;
-            TryDirtyElements(device.Device, elements, dirtyConditions, dirtPresets, ref dirtied);
+            TryDirtyElements(device.Device, elements, conditions, dirtPresets, ref dirtied);
 
             // zero also results when no part has a preset for its material or every apply threw
             if (dirtied == 0)
@@ -356,7 +356,7 @@ namespace PriroTia.Delegates.Effects.Implementations
         }
 
         //dirties the parts sitting in the device's sockets
-        private static void TryDirtyElements(DeviceBase device, ElementService elements, DefaultElementConditions dirtyConditions, ElementDirtMaskPresetSelectionService presets, ref int dirtied)
+        private static void TryDirtyElements(DeviceBase device, ElementService elements, DefaultElementConditions conditions, ElementDirtMaskPresetSelectionService presets, ref int dirtied)
         {
             foreach (ElementSocket socket in device.ElementSockets)
             {
@@ -379,7 +379,7 @@ namespace PriroTia.Delegates.Effects.Implementations
                     ElementData data = new ElementData
                     {
                         Info = element.Info,
-                        Condition = dirtyConditions.DirtyElementCondition,
+                        Condition = conditions.DirtyElementCondition,
                         DirtMaskTextureSize = device.Info.GeneratedDirtMaskTextureSize,
                         DirtMaskPresetOverride = dirtPreset
                     };
